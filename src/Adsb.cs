@@ -9,7 +9,6 @@ using gdGCS;
 using Utilities;
 using System.Drawing;
 using System.Windows.Forms;
-using Translate;
 using MavLinkNet;
 using ADSBReader;
 
