@@ -2,7 +2,7 @@ using System.Drawing;
 
 namespace AdsbPlugin.Properties
 {
-    // the plug-in's icons, PNG files embedded in the assembly
+    // the plug-in's icons, PNG files embedded in the assembly, decoded once and shared
     internal static class Resources
     {
         static Bitmap Load(string name)
@@ -10,20 +10,20 @@ namespace AdsbPlugin.Properties
             return new Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("AdsbPlugin.Properties." + name + ".png"));
         }
 
-        internal static Bitmap adsbDisabled { get { return Load("adsbDisabled"); } }
-        internal static Bitmap adsbEnabled { get { return Load("adsbEnabled"); } }
-        internal static Bitmap adsbMavlink { get { return Load("adsbMavlink"); } }
-        internal static Bitmap flightradar { get { return Load("flightradar"); } }
-        internal static Bitmap helicopter { get { return Load("helicopter"); } }
-        internal static Bitmap drone { get { return Load("drone"); } }
-        internal static Bitmap Glider { get { return Load("Glider"); } }
-        internal static Bitmap Paraglider { get { return Load("Paraglider"); } }
-        internal static Bitmap HangGlider { get { return Load("HangGlider"); } }
-        internal static Bitmap balloon { get { return Load("balloon"); } }
-        internal static Bitmap Jet { get { return Load("Jet"); } }
-        internal static Bitmap Parachute { get { return Load("Parachute"); } }
-        internal static Bitmap PoweredPlane { get { return Load("PoweredPlane"); } }
-        internal static Bitmap airplane { get { return Load("airplane"); } }
-        internal static Bitmap ship { get { return Load("ship"); } }
+        internal static readonly Bitmap adsbDisabled = Load("adsbDisabled");
+        internal static readonly Bitmap adsbEnabled = Load("adsbEnabled");
+        internal static readonly Bitmap adsbMavlink = Load("adsbMavlink");
+        internal static readonly Bitmap flightradar = Load("flightradar");
+        internal static readonly Bitmap helicopter = Load("helicopter");
+        internal static readonly Bitmap drone = Load("drone");
+        internal static readonly Bitmap Glider = Load("Glider");
+        internal static readonly Bitmap Paraglider = Load("Paraglider");
+        internal static readonly Bitmap HangGlider = Load("HangGlider");
+        internal static readonly Bitmap balloon = Load("balloon");
+        internal static readonly Bitmap Jet = Load("Jet");
+        internal static readonly Bitmap Parachute = Load("Parachute");
+        internal static readonly Bitmap PoweredPlane = Load("PoweredPlane");
+        internal static readonly Bitmap airplane = Load("airplane");
+        internal static readonly Bitmap ship = Load("ship");
     }
 }
