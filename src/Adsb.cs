@@ -235,7 +235,7 @@ namespace AdsbPlugin
                         // update the closest vehicle position and update the distance
                         if (vehicleLoc.isValid() && aircraft.GetAgeSeconds < 30.0)
                         {
-                            if (!closestLoc.isValid())
+                            if (!closestLoc.isValid() && vehicleLoc.GetDistance3D(ac_location) > WARNING_DIST_MIN_M)
                             {
                                 closestLoc = ac_location;
                             }
@@ -292,7 +292,7 @@ namespace AdsbPlugin
                                 // check for nearest collision point
                                 if (vehicleLoc.isValid() && adsb.GetAgeSeconds < 30.0 && adsb.EmitterType != AdsbEmitterType.ADSB_EMITTER_TYPE_SERVICE_SURFACE)
                                 {
-                                    if (!closestLoc.isValid())
+                                    if (!closestLoc.isValid() && vehicleLoc.GetDistance3D(ac_location) > WARNING_DIST_MIN_M)
                                     {
                                         closestLoc = ac_location;
                                     }

@@ -61,6 +61,9 @@ namespace AdsbPlugin.Tests
         public void VehicleAdsb_DrawsAircraftAndShip_AndWarnsOfTheClosest()
         {
             var state = Connect();
+            // the vehicle's own transponder, echoed first by both sources, is no collision and hides none
+            Feed(Aircraft("000001", 47.0, 8.0, 100));
+            state.HandleAdsbVehicle(new UasAdsbVehicle() { IcaoAddress = 0x0001, Lat = 470000000, Lon = 80000000, Altitude = 100000 });
             state.HandleAdsbVehicle(new UasAdsbVehicle() { IcaoAddress = 0x1001, Lat = 470090000, Lon = 80000000, Altitude = 150000 });
             state.HandleAdsbVehicle(new UasAdsbVehicle() { IcaoAddress = 0x1002, Lat = 470000000, Lon = 80200000, EmitterType = AdsbEmitterType.ADSB_EMITTER_TYPE_SERVICE_SURFACE });
             var output = new StringWriter();
@@ -68,7 +71,7 @@ namespace AdsbPlugin.Tests
             Console.SetOut(output);
             try
             {
-                Assert.True(Pump(() => _plugin.RadarOverlay.Markers.Count == 3));
+                Assert.True(Pump(() => _plugin.RadarOverlay.Markers.Count == 5));
             }
             finally
             {
