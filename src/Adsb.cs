@@ -25,7 +25,7 @@ namespace AdsbPlugin
         bool _uAvionix_running = false;
         string _adsb_tooltip_text = "";
         Dictionary<uint, List<PointLatLng>> _adsb_trails = new Dictionary<uint, List<PointLatLng>>();
-        List<UInt32> adsb_aircraft_acitve = new List<UInt32>();
+        List<UInt32> adsb_aircraft_active = new List<UInt32>();
         System.Windows.Forms.Timer adsbTimer;
         int _adsb_min_dist = int.MaxValue;
 
@@ -137,7 +137,7 @@ namespace AdsbPlugin
 
                 if (icao > 0)
                 {
-                    adsb_aircraft_acitve.Add(icao);
+                    adsb_aircraft_active.Add(icao);
                 }
 
                 //show aircraft
@@ -212,7 +212,7 @@ namespace AdsbPlugin
                 }
             }
 
-            adsb_aircraft_acitve.Clear(); // clear the list of active ids, old ones will be removed
+            adsb_aircraft_active.Clear(); // clear the list of active ids, old ones will be removed
 
             if (ADSB.rtlSdrEnabled)
             {
@@ -313,7 +313,7 @@ namespace AdsbPlugin
                                 numAircraft++;
                                 if (icao > 0)
                                 {
-                                    adsb_aircraft_acitve.Add(icao);
+                                    adsb_aircraft_active.Add(icao);
                                 }
 
                                 string agl_tag = "";
@@ -428,7 +428,7 @@ namespace AdsbPlugin
             // add trail overlays
             foreach (var trail in _adsb_trails)
             {
-                if (adsb_aircraft_acitve.Contains(trail.Key))
+                if (adsb_aircraft_active.Contains(trail.Key))
                 {
                     GMapRoute ac_trail = new GMapRoute($"ADSB 0x{trail.Key:x}");
                     ac_trail.DistanceDisplayUnits = (int)MainView.UnitsConverter.GetUnitsType;
