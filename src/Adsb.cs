@@ -141,40 +141,39 @@ namespace AdsbPlugin
                 }
 
                 //show aircraft
-                Bitmap temp;
-                temp = Properties.Resources.flightradar;
+                Bitmap bitmap = Properties.Resources.flightradar;
                 if (aircraft.AircraftType != null)
                 {
                     switch (aircraft.AircraftType.ToLower())
                     {
                         case "helicopter":
-                            temp = Properties.Resources.helicopter;
+                            bitmap = Properties.Resources.helicopter;
                             break;
                         case "drone":
-                            temp = Properties.Resources.drone;
+                            bitmap = Properties.Resources.drone;
                             break;
                         case "glider":
-                            temp = Properties.Resources.Glider;
+                            bitmap = Properties.Resources.Glider;
                             break;
                         case "paraglider":
-                            temp = Properties.Resources.Paraglider;
+                            bitmap = Properties.Resources.Paraglider;
                             break;
                         case "hangglider":
-                            temp = Properties.Resources.HangGlider;
+                            bitmap = Properties.Resources.HangGlider;
                             break;
                         case "balloon":
-                            temp = Properties.Resources.balloon;
+                            bitmap = Properties.Resources.balloon;
                             break;
                         case "jetairplane":
-                            temp = Properties.Resources.Jet;
+                            bitmap = Properties.Resources.Jet;
                             break;
                         case "skydiver":
-                            temp = Properties.Resources.Parachute;
+                            bitmap = Properties.Resources.Parachute;
                             break;
                         default:
                             if (aircraft.MessageCount == 0)
                             {
-                                temp = Properties.Resources.PoweredPlane;
+                                bitmap = Properties.Resources.PoweredPlane;
                             }
                             break;
                     }
@@ -186,7 +185,7 @@ namespace AdsbPlugin
                     tagAGL = $" ({alt_ground}m AGL)";
                 }
                 catch { }
-                this.RadarOverlay.Markers.Add(new GMapMarkerADSB(ac_location, temp, aircraft.Heading, aircraft.HorizontalVelocityMs, $"AMSL: {aircraft.AltitudeMeters}m" + tagAGL));
+                this.RadarOverlay.Markers.Add(new GMapMarkerADSB(ac_location, bitmap, aircraft.Heading, aircraft.HorizontalVelocityMs, $"AMSL: {aircraft.AltitudeMeters}m" + tagAGL));
 
             }
             catch (Exception)
@@ -412,8 +411,7 @@ namespace AdsbPlugin
                         {
                             MessageColorManager.AddMessage($"Distance: {dist}m, Alt difference: {alt_diff}m", "GCS");
                         }
-                        var ms = new GMapMarkerADSB(vehicleLoc, null, (float)vehicleLoc.GetBearing(closestLoc), dist, $"Collision Warning!\nDistance: {dist}m\n Alt difference: {alt_diff}m");
-                        this.RadarOverlay.Markers.Add(ms);
+                        this.RadarOverlay.Markers.Add(new GMapMarkerADSB(vehicleLoc, null, (float)vehicleLoc.GetBearing(closestLoc), dist, $"Collision Warning!\nDistance: {dist}m\n Alt difference: {alt_diff}m"));
                     }
                 }
                 _adsb_min_dist = dist;
