@@ -53,7 +53,7 @@ namespace AdsbPlugin
                 Name = "ADSB Overlay",
                 ToolTipText = "Show/Hide ADSB Overlay",
                 Text = "ADSB Overlay",
-                Size = (new System.Drawing.Size(29, 29)),
+                Size = new System.Drawing.Size(29, 29),
                 Margin = new System.Windows.Forms.Padding(7, 1, 0, 2),
                 Image = AdsbPlugin.Properties.Resources.adsbDisabled,
                 ImageScaling = ToolStripItemImageScaling.None,
@@ -115,7 +115,7 @@ namespace AdsbPlugin
                 uint icao = 0;
                 if (aircraft.ICAOAddress.Length >= 3)
                 {
-                    icao = (uint)(((uint)aircraft.ICAOAddress[0] << 16) + ((uint)aircraft.ICAOAddress[1] << 8) + (uint)aircraft.ICAOAddress[2]);
+                    icao = ((uint)aircraft.ICAOAddress[0] << 16) + ((uint)aircraft.ICAOAddress[1] << 8) + aircraft.ICAOAddress[2];
                     if (icao > 0)
                     {
                         if (!_adsb_trails.ContainsKey(icao))
@@ -433,7 +433,7 @@ namespace AdsbPlugin
                     ac_trail.Stroke = new System.Drawing.Pen(Color.Magenta, 2);
                     foreach(var point in trail.Value)
                     {
-                        PointLatLngAlt point_alt = (PointLatLngAlt)point;
+                        PointLatLngAlt point_alt = point;
                         if(point_alt.isValid())
                         {
                             ac_trail.Points.Add(new PointLatLng(point_alt.Lat, point_alt.Lng));

@@ -1,6 +1,6 @@
 using GMap.NET;
 using GMap.NET.WindowsForms;
-using global::ADSBReader;
+using ADSBReader;
 using System;
 using System.Windows.Forms;
 using Utilities;
